@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using CSC3BDLLCommon;
-using PE1;
 using Xunit;
 
 namespace PE1.Tests
