@@ -18,8 +18,8 @@ namespace CSC3BDLLCommon
 
         /// <summary>
         /// Runs test(param) on a background thread and tells whether it finished in time. A call
-        /// that never returns is left behind; being a background thread, it cannot keep the
-        /// process alive.
+        /// that never returns is left behind as a background thread, which a host that ends such
+        /// threads at exit does not wait for (Mono does wait for one stuck in native code).
         /// </summary>
         public static bool RunWithTimeout(ParameterizedThreadStart test, object param)
         {
