@@ -171,6 +171,7 @@ namespace PE1
             Console.WriteLine("MARK<{0:D3}>", total);
         }
 
+        [HandleProcessCorruptedStateExceptions]
         static void Main(string[] args)
         {
             // Auto mode requires exactly one argument equal to "auto". Any other input runs the
