@@ -135,7 +135,6 @@ namespace PE1
             Console.WriteLine("Auto marking");
             bool methodsIncorrect = true;
 
-            int total;
             try
             {
                 // This resolves every DllImport up front, so a missing DLL or entry point fails
@@ -164,11 +163,9 @@ namespace PE1
                 throw;
             }
 
-            total = score;
-
             Console.WriteLine(Utility.Rows.ToStringTable());
             // D3 zero-pads the mark, for example 7 prints as MARK<007>.
-            Console.WriteLine("MARK<{0:D3}>", total);
+            Console.WriteLine("MARK<{0:D3}>", score);
         }
 
         [HandleProcessCorruptedStateExceptions]
