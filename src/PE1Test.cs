@@ -139,7 +139,7 @@ namespace PE1
             {
                 // This resolves every DllImport up front, so a missing DLL or entry point fails
                 // here before any test row is recorded.
-                System.Runtime.InteropServices.Marshal.PrelinkAll(typeof(PE1Test));
+                Marshal.PrelinkAll(typeof(PE1Test));
 
                 // This query is deferred, so each foreach below draws a fresh set of 50 numbers.
                 // The aliquotSum and classify loops therefore test different values.
