@@ -133,7 +133,7 @@ namespace PE1
         static void AutoMark()
         {
             Console.WriteLine("Auto marking");
-            bool methodsIncorrect = true;
+            bool allFinishedInTime = true;
 
             try
             {
@@ -149,12 +149,12 @@ namespace PE1
 
                 foreach (var rand in randList)
                 {
-                    methodsIncorrect &= Utility.RunWithTimeout(test_aliquotSum, rand);
+                    allFinishedInTime &= Utility.RunWithTimeout(test_aliquotSum, rand);
                 }
 
                 foreach (var rand in randList)
                 {
-                    methodsIncorrect &= Utility.RunWithTimeout(test_classify, rand);
+                    allFinishedInTime &= Utility.RunWithTimeout(test_classify, rand);
                 }
             }
             catch (Exception e)
